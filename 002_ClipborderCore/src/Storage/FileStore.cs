@@ -61,10 +61,10 @@ public sealed class FileStore : IFileStore
         // The hash covers the full PNG bytes only, not the thumbnail.
         var hash = Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(image.PngBytes));
         return new ImagePayload(
-            RelativePath: $"{FilesDirName}/{itemId}/image.png",
-            ThumbRelativePath: $"{FilesDirName}/{itemId}/thumb.png",
+            Stored: $"{FilesDirName}/{itemId}/image.png",
+            Thumb: $"{FilesDirName}/{itemId}/thumb.png",
             Width: image.Width, Height: image.Height,
-            SizeBytes: image.PngBytes.LongLength, Sha256: hash);
+            Bytes: image.PngBytes.LongLength, Sha256: hash);
     }
 
     public string StoreSyncedThumb(string itemId, byte[] thumbPng)

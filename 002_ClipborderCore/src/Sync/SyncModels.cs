@@ -29,5 +29,3 @@ public sealed record PullPage
     public string? NextCursor { get; init; }
     public bool HasMore { get; init; }
 }
-
-public sealed record SyncStats(int Pushed, int Pulled, int Skipped = 0);
