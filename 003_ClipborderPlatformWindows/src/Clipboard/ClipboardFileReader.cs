@@ -24,7 +24,7 @@ public sealed class ClipboardFileReader
     }
 
     // パスワードマネージャー等が立てる除外フラグ（テキスト側と共通）
-    private static readonly string[] ExcludeFormatNames =
+    internal static readonly string[] ExcludeFormatNames =
     {
         "Clipboard Viewer Ignore",
         "ExcludeClipboardContentFromMonitorProcessing",

@@ -60,7 +60,7 @@ public sealed class KeyboardHook : IDisposable
                         if (isCtrl) _ctrlDown = isDown;
 
                         // 順次方式有効時に Ctrl+V のダウンイベントを横取りする
-                        if (Mode != Core.Models.SequentialMode.Off && vk == 0x56)
+                        if (Mode != Core.Models.SequentialMode.Normal && vk == 0x56)
                         {
                             // Interception happens only when the queue has items; otherwise Ctrl+V
                             // passes through normally.
