@@ -11,10 +11,6 @@ public sealed class CaptureTests : IDisposable
 
     public void Dispose() => _dir.Dispose();
 
-    private static StorePipeline Pipeline(IItemStore store, IFileStore? files = null, int maxHistory = 100) =>
-        new(store, new SteppingClock(), UuidV7IdGenerator.Instance,
-            new StorePipelineOptions { DeviceId = "pc1", MaxHistory = maxHistory, FileMaterializeMaxBytes = 20 }, files);
-
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -22,7 +18,7 @@ public sealed class CaptureTests : IDisposable
     {
         using var sqlite = SqliteItemStore.CreateInMemory();
         IItemStore store = inMemory ? new InMemoryItemStore() : sqlite;
-        var pipeline = Pipeline(store, maxHistory: 2);
+        var pipeline = Pipelines.For(store, maxHistory: 2);
 
         var first = pipeline.Capture("alpha\r\n\tline", "notepad");
         Assert.Equal(CaptureOutcome.Added, first.Outcome);
@@ -47,7 +43,7 @@ public sealed class CaptureTests : IDisposable
     {
         using var store = SqliteItemStore.CreateInMemory();
         var files = new FileStore(Path.Combine(_dir.Path, "data"));
-        var pipeline = Pipeline(store, files);
+        var pipeline = Pipelines.For(store, files);
         var small = new CapturedFile(_dir.File("a.txt", 10), "a.txt", 10, ".txt");
         var big = new CapturedFile(_dir.File("big.bin", 30), "big.bin", 30, ".bin");
         var missing = new CapturedFile(Path.Combine(_dir.Path, "gone.txt"), "gone.txt", 5, ".txt");
@@ -75,7 +71,7 @@ public sealed class CaptureTests : IDisposable
     {
         using var store = SqliteItemStore.CreateInMemory();
         var files = new FileStore(Path.Combine(_dir.Path, "data"));
-        var pipeline = Pipeline(store, files);
+        var pipeline = Pipelines.For(store, files);
         var image = new CapturedImage([1, 2, 3], [9], 640, 480);
 
         var result = pipeline.CaptureImage(image, null);

@@ -13,14 +13,11 @@ public sealed class SqliteItemStoreTests : IDisposable
 
     public void Dispose() => _dir.Dispose();
 
-    private static StorePipeline Pipeline(IItemStore store) =>
-        new(store, new SteppingClock(), UuidV7IdGenerator.Instance, new StorePipelineOptions { DeviceId = "pc1" });
-
     [Fact]
     public void Snippets_keep_promotion_order_and_leave_history()
     {
         using var store = SqliteItemStore.CreateInMemory();
-        var pipeline = Pipeline(store);
+        var pipeline = Pipelines.For(store);
         var a = pipeline.Capture("a").Item!.Id;
         var b = pipeline.Capture("b").Item!.Id;
         pipeline.Capture("c");
@@ -37,7 +34,7 @@ public sealed class SqliteItemStoreTests : IDisposable
     public void Soft_delete_hides_the_row_and_edit_is_found_by_new_text()
     {
         using var store = SqliteItemStore.CreateInMemory();
-        var pipeline = Pipeline(store);
+        var pipeline = Pipelines.For(store);
         var kept = pipeline.Capture("draft").Item!.Id;
         var gone = pipeline.Capture("secret").Item!.Id;
 
@@ -58,7 +55,7 @@ public sealed class SqliteItemStoreTests : IDisposable
         string id;
         using (var store = new SqliteItemStore(path))
         {
-            id = Pipeline(store).Capture("kept").Item!.Id;
+            id = Pipelines.For(store).Capture("kept").Item!.Id;
         }
 
         using var reopened = new SqliteItemStore(path);

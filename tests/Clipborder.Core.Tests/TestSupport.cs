@@ -1,5 +1,5 @@
 using Clipborder.Core.Abstractions;
-using Clipborder.Core.Models;
+using Clipborder.Core.Pipeline;
 using Microsoft.Data.Sqlite;
 
 namespace Clipborder.Core.Tests;
@@ -10,6 +10,13 @@ internal sealed class SteppingClock : IClock
     private DateTimeOffset _now = new(2026, 1, 1, 9, 0, 0, TimeSpan.FromHours(9));
 
     public DateTimeOffset Now => _now = _now.AddSeconds(1);
+}
+
+internal static class Pipelines
+{
+    public static StorePipeline For(IItemStore store, IFileStore? files = null, int maxHistory = 100) =>
+        new(store, new SteppingClock(), UuidV7IdGenerator.Instance,
+            new StorePipelineOptions { DeviceId = "pc1", MaxHistory = maxHistory, FileMaterializeMaxBytes = 20 }, files);
 }
 
 internal sealed class TempDir : IDisposable

@@ -4,9 +4,7 @@
 
 using System.Windows;
 using Clipborder.App;
-using Clipborder.Core.Contracts;
 using Clipborder.Core.Models;
-using Clipborder.Core.State;
 using Clipborder.Platform.Windows;
 using Microsoft.Win32;
 using Microsoft.Web.WebView2.Core;
