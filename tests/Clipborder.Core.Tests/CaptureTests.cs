@@ -36,6 +36,7 @@ public sealed class CaptureTests : IDisposable
         var beta = Assert.Single(third.TrimmedIds);
         Assert.Null(store.Get(beta));
         Assert.Equal(2, store.CountHistory());
+        Assert.Equal(new string('x', 119) + "…", pipeline.Capture(new string('x', 200)).Item!.Preview);
     }
 
     [Fact]
