@@ -123,11 +123,11 @@ public sealed class ClipboardHost
     // Each file comes from its origin if that still exists, else from its stored copy.
     private void WriteFiles(ClipboardItem item)
     {
-        var payload = FilePayloadCodec.Deserialize(item.PayloadJson);
+        var payload = FilePayloadCodec.Deserialize(item.PayloadJson) ?? new FilePayload([], []);
         var found = new List<string>();
-        for (var i = 0; i < (payload?.Files.Count ?? 0); i++)
+        for (var i = 0; i < payload.Files.Count; i++)
         {
-            var stored = payload!.Files[i].Stored is { } relative ? _fileStore.ResolveStored(relative) : null;
+            var stored = payload.Files[i].Stored is { } relative ? _fileStore.ResolveStored(relative) : null;
             if (Path.Exists(payload.Origins[i])) found.Add(payload.Origins[i]);
             else if (stored is not null && File.Exists(stored)) found.Add(stored);
         }
@@ -139,7 +139,7 @@ public sealed class ClipboardHost
             return;
         }
         _paster.SetClipboardFiles(found);
-        if (found.Count < payload!.Files.Count) ShowBalloon(_strings.FilesSomeMissing);
+        if (found.Count < payload.Files.Count) ShowBalloon(_strings.FilesSomeMissing);
     }
 
     private Forms.NotifyIcon CreateTray()
