@@ -46,17 +46,17 @@ public sealed class StorePipeline
             return CaptureResult.Ignored;
         }
 
-        // §5.1.4: 直前1件と同一なら何もしない。
+        // §5.1.4: 直前1件と同一なら何もしない。Files / Image 項目の Text と一致しても重複にしない。
         var latest = _store.GetMostRecentHistory();
-        if (latest is not null && string.Equals(latest.Text, text, StringComparison.Ordinal))
+        if (latest is not null && latest.ContentKind == ContentKind.Text && string.Equals(latest.Text, text, StringComparison.Ordinal))
         {
             return new CaptureResult(CaptureOutcome.SkippedDuplicate, latest, Array.Empty<string>());
         }
 
-        // An older entry with the same text is moved by updating its time instead of adding a
+        // An older text entry with the same text is moved by updating its time instead of adding a
         // copy. Trimming is skipped because the count does not change.
         var existing = _store.FindHistoryByText(text);
-        if (existing is not null)
+        if (existing is not null && existing.ContentKind == ContentKind.Text)
         {
             var now = _clock.Now;
             _store.Touch(existing.Id, now);

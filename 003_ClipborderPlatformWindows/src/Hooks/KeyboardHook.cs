@@ -69,6 +69,8 @@ public sealed class KeyboardHook : IDisposable
                                 // The matching V up is swallowed too, so the target app never sees
                                 // an unpaired key-up.
                                 _swallowNextVUp = true;
+                                // V is still another key for the detector, so this Ctrl press is no tap.
+                                _detector.Reset();
                                 PasteIntercepted?.Invoke(this, EventArgs.Empty);
                                 return 1; // Ctrl+V ダウンをターゲットアプリに渡さない
                             }
