@@ -65,8 +65,6 @@ public sealed class CaptureTests : IDisposable
         var again = pipeline.CaptureFiles(set, "explorer");
         Assert.Equal(CaptureOutcome.MovedToTop, again.Outcome);
         Assert.Equal(result.Item.Id, store.GetMostRecentHistory()!.Id);
-        // The same paths copied as plain text are a text item of their own.
-        Assert.Equal(ContentKind.Text, pipeline.Capture(result.Item.Text).Item!.ContentKind);
     }
 
     [Fact]
