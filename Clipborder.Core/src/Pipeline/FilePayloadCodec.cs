@@ -6,7 +6,7 @@ using Clipborder.Core.Text;
 namespace Clipborder.Core.Pipeline;
 
 /// <summary>
-/// 設計書 §5.11（payload JSON）と §5.1.6（テキスト表現）。</summary>
+/// ファイル・画像項目の payload JSON とテキスト表現。</summary>
 public static class FilePayloadCodec
 {
     private static readonly JsonSerializerOptions Options = new()

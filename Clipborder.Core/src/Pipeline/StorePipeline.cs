@@ -8,15 +8,15 @@ public sealed class StorePipelineOptions
 {
     public required string DeviceId { get; init; }
 
-    /// <summary>履歴保存件数上限（§5.1.4 / 設定）。超過時は古い順に削除。</summary>
+    /// <summary>履歴保存件数上限（設定）。超過時は古い順に削除。</summary>
     public int MaxHistory { get; set; } = 100;
 
-    /// <summary>ファイル内容物の取り込み上限（バイト）。超えたファイルは実体を保存しない（§5.1.6）。</summary>
+    /// <summary>ファイル内容物の取り込み上限（バイト）。超えたファイルは実体を保存しない。</summary>
     public long FileMaterializeMaxBytes { get; set; } = 20_971_520;
 }
 
 /// <summary>
-/// テキスト履歴（§5.1）とファイル履歴（§5.1.6）を保存するパイプライン。
+/// テキスト履歴とファイル履歴を保存するパイプライン。
 /// ファイルは Files 種別の履歴項目として <see cref="IItemStore"/> に保存する。
 /// 暗号化は <see cref="ItemPayloadCodec"/> の責務。</summary>
 public sealed class StorePipeline
@@ -46,7 +46,7 @@ public sealed class StorePipeline
             return CaptureResult.Ignored;
         }
 
-        // §5.1.4: 直前1件と同一なら何もしない。Files / Image 項目の Text と一致しても重複にしない。
+        // 直前1件と同一なら何もしない。Files / Image 項目の Text と一致しても重複にしない。
         var latest = _store.GetMostRecentHistory();
         if (latest is not null && latest.ContentKind == ContentKind.Text && string.Equals(latest.Text, text, StringComparison.Ordinal))
         {

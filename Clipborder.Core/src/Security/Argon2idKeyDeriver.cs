@@ -10,16 +10,16 @@ namespace Clipborder.Core.Security;
 /// </summary>
 public static class Argon2idKeyDeriver
 {
-    /// <summary>Argon2id KDF のメモリ設定。期待値 65536（= m=65536）。</summary>
+    /// <summary>Argon2id KDF のメモリ量 m（KiB）。</summary>
     public const int MemorySizeKib = 65536;
 
-    /// <summary>Argon2id イテレーション数 t。期待値 3。</summary>
+    /// <summary>Argon2id イテレーション数 t。</summary>
     public const int Iterations = 3;
 
-    /// <summary>Argon2id 並列度 p。期待値 1。</summary>
+    /// <summary>Argon2id 並列度 p。</summary>
     public const int DegreeOfParallelism = 1;
 
-    /// <summary>導出鍵のバイト長（AES-256）。期待値 32。</summary>
+    /// <summary>導出鍵のバイト長（AES-256）。</summary>
     public const int KeyBytes = 32;
 
     /// <param name="passphrase">パスフレーズ（UTF-8）。</param>
@@ -47,7 +47,6 @@ public static class Argon2idKeyDeriver
             DegreeOfParallelism = DegreeOfParallelism,
         };
         // The result is 32 bytes, which is what AesGcmPayloadProtector requires.
-        var key = argon.GetBytes(KeyBytes);
-        return key;
+        return argon.GetBytes(KeyBytes);
     }
 }

@@ -62,7 +62,7 @@ public sealed class SqliteItemStore : IItemStore, ISyncStore, IDisposable
         cmd.CommandText = $"SELECT {Columns} FROM items WHERE kind=0 AND deleted=0 AND text_hash=@h ORDER BY created_at DESC, id DESC;";
         cmd.Parameters.AddWithValue("@h", hash);
         using var reader = cmd.ExecuteReader();
-        // ハッシュ一致候補から本文が厳密一致するものを返す。誤一致の回避(仕様 11.2)。
+        // ハッシュ一致候補から本文が厳密一致するものを返す。誤一致の回避。
         while (reader.Read())
         {
             var item = Map(reader);
@@ -90,7 +90,7 @@ public sealed class SqliteItemStore : IItemStore, ISyncStore, IDisposable
     /// </summary>
     public void Add(ClipboardItem item)
     {
-        // File 種別は常設のクラウド同期対象外(ユーザー決定 A)。
+        // File 種別は常設のクラウド同期対象外。
         Write(item, NowMs(), dirty: item.ContentKind != ContentKind.Files);
     }
 
@@ -377,7 +377,7 @@ ON CONFLICT(id) DO UPDATE SET
     public bool UpsertFromRemote(SyncRecord record)
     {
         // 最終書込み勝ち: 既存の updated_at より大きい場合のみ適用(同着は削除側優先、非削除は弾く)。
-        // これにより自エコーが自身を上書きしない(CAPI-2 対策)。
+        // これにより自エコーが自身を上書きしない。
         long? existing = null;
         using (var find = _connection.CreateCommand())
         {

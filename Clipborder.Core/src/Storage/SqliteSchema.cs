@@ -65,7 +65,7 @@ CREATE TABLE IF NOT EXISTS meta (key TEXT PRIMARY KEY, value TEXT NOT NULL);";
         // ColumnExists checks keep the steps safe on tables that already have the columns.
         if (version < 2)
         {
-            // v1 -> v2: 同期用の updated_at / dirty を追加(ΔA)。
+            // v1 -> v2: 同期用の updated_at / dirty を追加。
             if (!ColumnExists(connection, "items", "updated_at"))
             {
                 Exec(connection, "ALTER TABLE items ADD COLUMN updated_at INTEGER NOT NULL DEFAULT 0;");
